@@ -1,0 +1,49 @@
+namespace SolvaVo.App.FreeSMS
+{
+    using System;
+    using System.IO;
+    using System.Net;
+    using System.Net.Sockets;
+    using Xunit;
+
+    public class XpeedTests
+    {
+        static readonly string TheSite = StartSite();
+
+        static string StartSite()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            string accounts = Path.GetTempFileName();
+            File.WriteAllText(accounts, "kim pw1 김철수 Y\nlee pw2 이영희 Y\npark pw3 박민수 N\n");
+            XpeedSite.Site.Start(port, accounts);
+            return "http://127.0.0.1:" + port + "/";
+        }
+
+        static Xpeed NewXpeed()
+        {
+            return new Xpeed() { TheProxy = new WebProxy(TheSite) };
+        }
+
+        [Fact]
+        public void LogsInAndReadsTheStatus()
+        {
+            Xpeed xpeed = NewXpeed();
+            xpeed.Login("kim", "pw1");
+            AccountStatistics s = xpeed.GetStatus();
+            Assert.Equal("김철수", s.UserName);
+            Assert.Equal(0, s.Used);
+            Assert.Equal(300, s.Max);
+        }
+
+        [Fact]
+        public void RefusesWhatTheSiteRefuses()
+        {
+            Assert.Equal("비밀번호가 일치하지 않습니다.", Assert.Throws<LoginException>(() => NewXpeed().Login("kim", "bad")).Message);
+            Assert.Contains("부가 사용 등록", Assert.ThrowsAny<Exception>(() => NewXpeed().Login("park", "pw3")).Message);
+            Assert.Throws<LoginException>(() => NewXpeed().GetStatus());
+        }
+    }
+}
