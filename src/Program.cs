@@ -1,11 +1,13 @@
 namespace SolvaVo.App.FreeSMS
 {
     using System;
+    using System.Collections.Generic;
     using System.Net;
+    using System.Text;
 
     static class Program
     {
-        static int Main(string[] args)
+        internal static int Main(string[] args)
         {
             try
             {
@@ -17,13 +19,28 @@ namespace SolvaVo.App.FreeSMS
                     a = 2;
                 }
                 if (args.Length < a + 3)
-                    throw new ArgumentException("usage: Sms.exe [-proxy URL] ID PASSWORD status");
+                    throw new ArgumentException("usage: Sms.exe [-proxy URL] ID PASSWORD status|history|send MYNUMBER RECIPIENT MESSAGE");
                 Console.WriteLine(provider.Name);
                 provider.Login(args[a], args[a + 1]);
-                if (args[a + 2] == "status")
+                switch (args[a + 2])
                 {
-                    AccountStatistics s = provider.GetStatus();
-                    Console.WriteLine("{0} {1}/{2}", s.UserName, s.Used, s.Max);
+                    case "status":
+                        AccountStatistics s = provider.GetStatus();
+                        Console.WriteLine("{0} {1}/{2}", s.UserName, s.Used, s.Max);
+                        break;
+                    case "send":
+                        SMS sms = new SMS() { MyNumber = args[a + 3], Recipients = new string[] { args[a + 4] } };
+                        sms.Pages = Cut(args[a + 5], provider.BytesPerPage);
+                        provider.Send(sms);
+                        Console.WriteLine("{0} pages sent", sms.Pages.Length);
+                        break;
+                    case "history":
+                        if (provider.SupportsHistory)
+                            foreach (SentHistory h in provider.GetHistories())
+                                Console.WriteLine("{0:yyyy-MM-dd HH:mm:ss} {1} {2} {3}", h.Sent, string.Join(",", h.Recipients), h.Status, h.Message);
+                        break;
+                    default:
+                        throw new ArgumentException("unknown command: " + args[a + 2]);
                 }
                 return 0;
             }
@@ -32,6 +49,24 @@ namespace SolvaVo.App.FreeSMS
                 Console.Error.WriteLine(e.Message);
                 return 1;
             }
+        }
+
+        static string[] Cut(string message, int bytesPerPage)
+        {
+            Encoding korean = Encoding.GetEncoding("EUC-KR");
+            List<string> pages = new List<string>();
+            string page = "";
+            foreach (char c in message)
+            {
+                if (korean.GetByteCount(page + c) > bytesPerPage)
+                {
+                    pages.Add(page);
+                    page = "";
+                }
+                page += c;
+            }
+            pages.Add(page);
+            return pages.ToArray();
         }
     }
 }

@@ -17,7 +17,7 @@ namespace SolvaVo.App.FreeSMS
             int port = ((IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
             string accounts = Path.GetTempFileName();
-            File.WriteAllText(accounts, "kim pw1 김철수 Y\nlee pw2 이영희 Y\npark pw3 박민수 N\n");
+            File.WriteAllText(accounts, "kim pw1 김철수 Y\nlee pw2 이영희 Y\npark pw3 박민수 N\nchoi pw4 최지우 Y\n");
             XpeedSite.Site.Start(port, accounts);
             return "http://127.0.0.1:" + port + "/";
         }
@@ -44,6 +44,26 @@ namespace SolvaVo.App.FreeSMS
             Assert.Equal("비밀번호가 일치하지 않습니다.", Assert.Throws<LoginException>(() => NewXpeed().Login("kim", "bad")).Message);
             Assert.Contains("부가 사용 등록", Assert.ThrowsAny<Exception>(() => NewXpeed().Login("park", "pw3")).Message);
             Assert.Throws<LoginException>(() => NewXpeed().GetStatus());
+        }
+
+        [Fact]
+        public void SendsTwoPagesThroughTheStart()
+        {
+            string message = "a" + new string('가', 40);
+            Assert.Equal(0, Program.Main(new string[] { "-proxy", TheSite, "lee", "pw2", "send", "01099998888", "01012345678", message }));
+            Xpeed xpeed = NewXpeed();
+            xpeed.Login("lee", "pw2");
+            Assert.Equal(2, Array.FindAll(xpeed.GetHistories(), h => h.Status == "성공" && h.Recipients[0] == "01012345678").Length);
+            Assert.Equal(2, xpeed.GetStatus().Used);
+        }
+
+        [Fact]
+        public void KeepsTheKoreanTextOfAFailedPage()
+        {
+            Xpeed xpeed = NewXpeed();
+            xpeed.Login("choi", "pw4");
+            xpeed.Send(new SMS() { Pages = new string[] { "안녕하세요 반갑습니다" }, MyNumber = "01099998888", Recipients = new string[] { "0101234" } });
+            Assert.Contains(xpeed.GetHistories(), h => h.Status == "실패" && h.Message == "안녕하세요 반갑습니다" && h.Recipients[0] == "0101234");
         }
     }
 }

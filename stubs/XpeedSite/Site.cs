@@ -8,6 +8,7 @@ namespace XpeedSite
     using System.IO;
     using System.Net;
     using System.Text;
+    using System.Text.RegularExpressions;
     using System.Threading;
     using System.Web;
 
@@ -16,6 +17,7 @@ namespace XpeedSite
         static Encoding TheEncoding = Encoding.GetEncoding("EUC-KR");
         Dictionary<string, string[]> TheAccounts = new Dictionary<string, string[]>();
         Dictionary<string, string> TheSessions = new Dictionary<string, string>();
+        List<string[]> ThePages = new List<string[]>(); // user, number, recipient, message, time, status
 
         static void Main(string[] args)
         {
@@ -78,7 +80,24 @@ namespace XpeedSite
                     break;
                 case "imory10.xpeed.com/imory/sms/mobile/mobile2.php":
                     html = user == null ? "초고속 회원들에게만 제공되는 서비스 입니다"
-                        : "무료건수 :" + 300 + "'<td class=\"white\"><b>" + TheAccounts[user][2] + "</b></td>";
+                        : "무료건수 :" + (300 - ThePages.FindAll(q => q[0] == user).Count) + "'<td class=\"white\"><b>" + TheAccounts[user][2] + "</b></td>";
+                    break;
+                case "imory10.xpeed.com/imory/sms/mobile/msg_send.php":
+                    if (user != null)
+                        ThePages.Add(new string[] { user, (ThePages.Count + 1).ToString(), form["recv"], form["msg"], DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
+                            Regex.IsMatch(form["recv"] ?? "", "^01[0-9]{8,9}$") ? "성공" : "실패" });
+                    html = "";
+                    break;
+                case "imory10.xpeed.com/imory/sms/mobile/s_sendlist_new1.php":
+                    html = "";
+                    foreach (string[] p in ThePages.FindAll(q => q[0] == user))
+                        html += "<tr><td width='20' class='line14' align='center'>" + p[1] + "</td><td width='94' class='line14' align='center'>" + p[2]
+                            + "</td><td class=\"line14\">" + p[5] + "</td><td width='114' class='line14' align='center'>" + p[4] + "</td></tr>";
+                    break;
+                case "smszone.hanafos.com/MyPage/SMS_List_Details2_pop.asp":
+                    html = "";
+                    foreach (string[] p in ThePages.FindAll(q => q[5] == "실패"))
+                        html += "<textarea name=\"msg\" wrap=\"hard\">" + p[3] + "</textarea><input type=\"checkbox\" name=\"no\">" + p[2] + "<br>";
                     break;
             }
             res.StatusCode = html == null ? 404 : 200;
