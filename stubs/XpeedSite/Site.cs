@@ -94,7 +94,7 @@ namespace XpeedSite
                         html += "<tr><td width='20' class='line14' align='center'>" + p[1] + "</td><td width='94' class='line14' align='center'>" + p[2]
                             + "</td><td class=\"line14\">" + p[5] + "</td><td width='114' class='line14' align='center'>" + p[4] + "</td></tr>";
                     break;
-                case "smszone.hanafos.com/MyPage/SMS_List_Details2_pop.asp":
+                case "smszone.hanafos.com/MyPage/SMS_List_Details2_pop.asp": // no .xpeed.com cookie here: every account's failed pages
                     html = "";
                     foreach (string[] p in ThePages.FindAll(q => q[5] == "실패"))
                         html += "<textarea name=\"msg\" wrap=\"hard\">" + p[3] + "</textarea><input type=\"checkbox\" name=\"no\">" + p[2] + "<br>";
