@@ -171,7 +171,10 @@ namespace SolvaVo.App.FreeSMS
                 list.Add(c);
             }
             int a = 0, b = 0;
-            a = htmlresult.IndexOf("\"imErrMsg\" value=\"") + "\"imErrMsg\" value=\"".Length;
+            a = htmlresult.IndexOf("\"imErrMsg\" value=\"");
+            if (a == -1)
+                throw new UnexpectedServerResponseException("http://www.xpeed.com/xpeed/ImoryLogin.pcj");
+            a += "\"imErrMsg\" value=\"".Length;
             b = htmlresult.IndexOf("\"", a);
             string message = htmlresult.Substring(a, b - a);
             if (message.Length > 0)
@@ -255,6 +258,7 @@ namespace SolvaVo.App.FreeSMS
         public void Send(SMS package)
         {
             foreach (string s in package.Pages)
+            foreach (string recipient in package.Recipients)
             {
                 TheWebAgent.GoToNext("http://imory10.xpeed.com/imory/sms/mobile/msg_send.php");
 
@@ -270,7 +274,7 @@ namespace SolvaVo.App.FreeSMS
                 ps.AddItem("day", "29");
                 ps.AddItem("hour");
                 ps.AddItem("minute");
-                ps.AddItem("recv", package.Recipients[0]);
+                ps.AddItem("recv", recipient);
                 ps.AddItem("sendCount", 1);
                 ps.AddItem("svcId", "SMS");
                 ps.AddItem("resvFlag", "N");

@@ -58,12 +58,13 @@ namespace SolvaVo.App.FreeSMS
         }
 
         [Fact]
-        public void KeepsTheKoreanTextOfAFailedPage()
+        public void SendsToEachRecipientAndKeepsTheKoreanTextOfAFailedPage()
         {
             Xpeed xpeed = NewXpeed();
             xpeed.Login("choi", "pw4");
-            xpeed.Send(new SMS() { Pages = new string[] { "안녕하세요 반갑습니다" }, MyNumber = "01099998888", Recipients = new string[] { "0101234" } });
+            xpeed.Send(new SMS() { Pages = new string[] { "안녕하세요 반갑습니다" }, MyNumber = "01099998888", Recipients = new string[] { "0101234", "01055556666" } });
             Assert.Contains(xpeed.GetHistories(), h => h.Status == "실패" && h.Message == "안녕하세요 반갑습니다" && h.Recipients[0] == "0101234");
+            Assert.Contains(xpeed.GetHistories(), h => h.Status == "성공" && h.Recipients[0] == "01055556666");
         }
     }
 }
