@@ -63,8 +63,9 @@ namespace SolvaVo.App.FreeSMS
             Xpeed xpeed = NewXpeed();
             xpeed.Login("choi", "pw4");
             xpeed.Send(new SMS() { Pages = new string[] { "안녕하세요 반갑습니다" }, MyNumber = "01099998888", Recipients = new string[] { "0101234", "01055556666" } });
-            Assert.Contains(xpeed.GetHistories(), h => h.Status == "실패" && h.Message == "안녕하세요 반갑습니다" && h.Recipients[0] == "0101234");
-            Assert.Contains(xpeed.GetHistories(), h => h.Status == "성공" && h.Recipients[0] == "01055556666");
+            SentHistory[] histories = xpeed.GetHistories();
+            Assert.Contains(histories, h => h.Status == "실패" && h.Message == "안녕하세요 반갑습니다" && h.Recipients[0] == "0101234");
+            Assert.Contains(histories, h => h.Status == "성공" && h.Recipients[0] == "01055556666");
         }
     }
 }
