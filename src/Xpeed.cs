@@ -73,7 +73,7 @@ namespace SolvaVo.App.FreeSMS
             TheWebAgent.GoToNext("http://imory10.xpeed.com/imory/sms/mobile/s_sendlist_new1.php");
             string html = TheWebAgent.SendRequestAndReadAllHtml();
             int index = 0;
-            int compo = 0;
+            int end = 0;
             List<SentHistory> list = new List<SentHistory>();
 
             string id, phone, status, date;
@@ -81,30 +81,30 @@ namespace SolvaVo.App.FreeSMS
             while (true)
             {
                 //글번호 찾기
-                index = html.IndexOf("<td width='20' class='line14' align='center'>", compo);
+                index = html.IndexOf("<td width='20' class='line14' align='center'>", end);
                 if (index == -1)
                     break;
                 index += "<td width='20' class='line14' align='center'>".Length;
-                compo = html.IndexOf("<", index);
-                id = html.Substring(index, compo - index);
+                end = html.IndexOf("<", index);
+                id = html.Substring(index, end - index);
 
                 //전화번호 찾기
-                index = html.IndexOf("<td width='94' class='line14' align='center'>", compo);
+                index = html.IndexOf("<td width='94' class='line14' align='center'>", end);
                 index += "<td width='94' class='line14' align='center'>".Length;
-                compo = html.IndexOf("<", index);
-                phone = html.Substring(index, compo - index);
+                end = html.IndexOf("<", index);
+                phone = html.Substring(index, end - index);
 
                 //결과
-                index = html.IndexOf("\">", compo);
+                index = html.IndexOf("\">", end);
                 index += "\">".Length;
-                compo = html.IndexOf("<", index);
-                status = html.Substring(index, compo - index);
+                end = html.IndexOf("<", index);
+                status = html.Substring(index, end - index);
 
                 //전송시각
-                index = html.IndexOf("<td width='114' class='line14' align='center'>", compo);
+                index = html.IndexOf("<td width='114' class='line14' align='center'>", end);
                 index += "<td width='114' class='line14' align='center'>".Length;
-                compo = html.IndexOf("<", index);
-                date = html.Substring(index, compo - index);
+                end = html.IndexOf("<", index);
+                date = html.Substring(index, end - index);
 
                 SentHistory h = new SentHistory();
                 h.ID = id;
@@ -120,23 +120,23 @@ namespace SolvaVo.App.FreeSMS
 
             // 예약 메세지 가져오기
             index = 0;
-            compo = 0;
+            end = 0;
 
             while (true)
             {
                 string message, number;
-                index = html.IndexOf("wrap=\"hard\">", compo);
+                index = html.IndexOf("wrap=\"hard\">", end);
                 if (index == -1)
                     break;
                 index += "wrap=\"hard\">".Length;
-                compo = html.IndexOf("<", index);
-                message = html.Substring(index, compo - index);
+                end = html.IndexOf("<", index);
+                message = html.Substring(index, end - index);
 
-                index = html.IndexOf("checkbox", compo);
+                index = html.IndexOf("checkbox", end);
                 index = html.IndexOf(">", index);
                 index += ">".Length;
-                compo = html.IndexOf("<", index);
-                number = html.Substring(index, compo - index);
+                end = html.IndexOf("<", index);
+                number = html.Substring(index, end - index);
 
                 SentHistory h = new SentHistory();
                 h.Message = message;
@@ -170,13 +170,13 @@ namespace SolvaVo.App.FreeSMS
             {
                 list.Add(c);
             }
-            int a = 0, b = 0;
-            a = htmlresult.IndexOf("\"imErrMsg\" value=\"");
-            if (a == -1)
+            int index = 0, end = 0;
+            index = htmlresult.IndexOf("\"imErrMsg\" value=\"");
+            if (index == -1)
                 throw new UnexpectedServerResponseException("http://www.xpeed.com/xpeed/ImoryLogin.pcj");
-            a += "\"imErrMsg\" value=\"".Length;
-            b = htmlresult.IndexOf("\"", a);
-            string message = htmlresult.Substring(a, b - a);
+            index += "\"imErrMsg\" value=\"".Length;
+            end = htmlresult.IndexOf("\"", index);
+            string message = htmlresult.Substring(index, end - index);
             if (message.Length > 0)
                 throw new LoginException(message);
 
@@ -220,8 +220,8 @@ namespace SolvaVo.App.FreeSMS
             if (html.Contains("초고속 회원들에게만 제공되는 서비스 입니다"))
                 throw new LoginException("초고속 회원들에게만 제공되는 서비스입니다.");
 
-            string aa = string.Empty, bb = string.Empty;
-            int index = 0, compo = 0;
+            string freeCount = string.Empty, userName = string.Empty;
+            int index = 0, end = 0;
 
             index = html.IndexOf("무료건수 :");
 
@@ -232,11 +232,11 @@ namespace SolvaVo.App.FreeSMS
             }
 
             index += "무료건수 :".Length;
-            compo = html.IndexOf("'", index);
-            aa = html.Substring(index, compo - index);
+            end = html.IndexOf("'", index);
+            freeCount = html.Substring(index, end - index);
 
 
-            index = html.IndexOf("class=\"white\"><b>", compo);
+            index = html.IndexOf("class=\"white\"><b>", end);
             if (index == -1)
             {
                 throw new UnexpectedServerResponseException(
@@ -244,13 +244,13 @@ namespace SolvaVo.App.FreeSMS
             }
 
             index += "class=\"white\"><b>".Length;
-            compo = html.IndexOf("<", index);
-            bb = html.Substring(index, compo - index);
+            end = html.IndexOf("<", index);
+            userName = html.Substring(index, end - index);
 
             return new AccountStatistics()
             {
-                UserName = bb,
-                Used = 300 - int.Parse(aa),
+                UserName = userName,
+                Used = 300 - int.Parse(freeCount),
                 Max = 300
             };
         }
