@@ -162,7 +162,6 @@ namespace SolvaVo.App.FreeSMS
             TheWebAgent.ThePostHandler = ps;
             htmlresult = TheWebAgent.SendRequestAndReadAllHtml();
 
-            int count = TheWebAgent.Res.Headers.Count;
             List<Cookie> list = new List<Cookie>();
 
 
@@ -212,11 +211,9 @@ namespace SolvaVo.App.FreeSMS
         {
             TheWebAgent.GoToNext("http://imory10.xpeed.com/imory/sms/mobile/mobile2.php");
 
-            int count = TheWebAgent.Req.Headers.Count;
             TheWebAgent.Req.Referer = "";
             string html = TheWebAgent.SendRequestAndReadAllHtml();
 
-            string head = TheWebAgent.Req.Headers.ToString();
             if (html.Contains("초고속 회원들에게만 제공되는 서비스 입니다"))
                 throw new LoginException("초고속 회원들에게만 제공되는 서비스입니다.");
 

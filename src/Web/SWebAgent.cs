@@ -11,7 +11,6 @@ namespace SolvaVo.Library.Web
         public WebProxy TheProxy;
         public CookieContainer TheCookies = new CookieContainer();
         public HttpWebRequest Req;
-        public HttpWebResponse Res;
         public StringPost ThePostHandler;
 
         public SWebAgent(Encoding encoding)
@@ -41,8 +40,7 @@ namespace SolvaVo.Library.Web
                 using (Stream s = Req.GetRequestStream())
                     s.Write(form, 0, form.Length);
             }
-            Res = (HttpWebResponse)Req.GetResponse();
-            using (StreamReader r = new StreamReader(Res.GetResponseStream(), TheEncoding))
+            using (StreamReader r = new StreamReader(Req.GetResponse().GetResponseStream(), TheEncoding))
                 return r.ReadToEnd();
         }
     }
