@@ -12,25 +12,25 @@ namespace SolvaVo.App.FreeSMS
             try
             {
                 ISMSProvider provider = new Xpeed();
-                int a = 0;
+                int first = 0;
                 if (args.Length > 1 && args[0] == "-proxy")
                 {
                     provider.TheProxy = new WebProxy(args[1]);
-                    a = 2;
+                    first = 2;
                 }
-                if (args.Length < a + 3)
+                if (args.Length < first + 3)
                     throw new ArgumentException("usage: Sms.exe [-proxy URL] ID PASSWORD status|history|send MYNUMBER RECIPIENT MESSAGE");
                 Console.WriteLine(provider.Name);
-                provider.Login(args[a], args[a + 1]);
-                switch (args[a + 2])
+                provider.Login(args[first], args[first + 1]);
+                switch (args[first + 2])
                 {
                     case "status":
                         AccountStatistics s = provider.GetStatus();
                         Console.WriteLine("{0} {1}/{2}", s.UserName, s.Used, s.Max);
                         break;
                     case "send":
-                        SMS sms = new SMS() { MyNumber = args[a + 3], Recipients = new string[] { args[a + 4] } };
-                        sms.Pages = Cut(args[a + 5], provider.BytesPerPage);
+                        SMS sms = new SMS() { MyNumber = args[first + 3], Recipients = new string[] { args[first + 4] } };
+                        sms.Pages = Cut(args[first + 5], provider.BytesPerPage);
                         provider.Send(sms);
                         Console.WriteLine("{0} pages sent", sms.Pages.Length);
                         break;
@@ -40,7 +40,7 @@ namespace SolvaVo.App.FreeSMS
                                 Console.WriteLine("{0:yyyy-MM-dd HH:mm:ss} {1} {2} {3}", h.Sent, string.Join(",", h.Recipients), h.Status, h.Message);
                         break;
                     default:
-                        throw new ArgumentException("unknown command: " + args[a + 2]);
+                        throw new ArgumentException("unknown command: " + args[first + 2]);
                 }
                 return 0;
             }
